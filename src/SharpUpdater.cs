@@ -16,7 +16,7 @@ namespace sharpupdater
 	{
 		public static string DefaultLatestVersionMessage = "Congratulations, you are running the latest version.";
 		public static string DefaultUpdateMessage = "You are running an outdated version. Please update to latest version.";
-		public static string DefaultUpdateQuestion = "You are running an outdated version. Would you like to udpate?";
+		public static string DefaultUpdateQuestion = "You are running an outdated version. Would you like to update?";
 
 		private string url;
 		public string Url
@@ -217,10 +217,13 @@ namespace sharpupdater
 									browserProcess.Start();
 									break;
 								case Update.UpdateType.Setup:
-									// Setup and Package updates do nothing after the user says
-									// Yes.
-									break;
 								case Update.UpdateType.Package:
+									// Downloads the file into the temp folder under its own name
+									// and starts it through its file association.
+									string setupPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(info.Update.Url).LocalPath));
+									WebClient client = new WebClient();
+									client.DownloadFile(info.Update.Url, setupPath);
+									Process.Start(setupPath);
 									break;
 							}
 						}

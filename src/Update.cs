@@ -3,7 +3,8 @@ using System;
 namespace sharpupdater
 {
 	/// <summary>
-	/// Describes where an update comes from; only Url is acted upon by SharpUpdater.
+	/// Describes where an update comes from; SharpUpdater opens a Url in the default browser and
+	/// downloads and starts a Setup or Package.
 	/// </summary>
 	public class Update
 	{
