@@ -107,17 +107,15 @@ namespace sharpupdater.tests
 			timer.Interval = 100;
 			timer.Tick += delegate
 			{
-				foreach (Form form in Application.OpenForms)
-				{
-					timer.Stop();
-					List<Button> found = new List<Button>();
-					foreach (Control control in form.Controls)
-						if (control is Button)
-							found.Add((Button)control);
-					found.ForEach(button => buttons += button.Text + " ");
-					found.Find(button => button.Text == answer.ToString()).PerformClick();
+				if (Application.OpenForms.Count == 0)
 					return;
-				}
+				timer.Stop();
+				List<Button> found = new List<Button>();
+				foreach (Control control in Application.OpenForms[0].Controls)
+					if (control is Button)
+						found.Add((Button)control);
+				found.ForEach(button => buttons += button.Text + " ");
+				found.Find(button => button.Text == answer.ToString()).PerformClick();
 			};
 			timer.Start();
 			new SharpUpdater(url).UpdateProduct("P", version);
