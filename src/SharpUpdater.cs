@@ -54,16 +54,16 @@ namespace sharpupdater
 				request.Proxy = WebRequest.DefaultWebProxy;
 				// Throws NullReferenceException if no default proxy is configured.
 				request.Proxy.Credentials = CredentialCache.DefaultCredentials;
-				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-				if (response.StatusCode == HttpStatusCode.OK)
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				{
-					Stream receiveStream = response.GetResponseStream();
-					TextReader readStream = new StreamReader(receiveStream);
-					file = readStream.ReadToEnd();
-					readStream.Close();
+					if (response.StatusCode == HttpStatusCode.OK)
+					{
+						Stream receiveStream = response.GetResponseStream();
+						TextReader readStream = new StreamReader(receiveStream);
+						file = readStream.ReadToEnd();
+						readStream.Close();
+					}
 				}
-				response.Close();
 			}
 			catch (WebException exc)
 			{
@@ -98,6 +98,9 @@ namespace sharpupdater
 				{
 					foreach (XmlNode productNode in node.ChildNodes)
 					{
+						if (productNode.NodeType != XmlNodeType.Element)
+							continue;
+
 						// A product element without "name" or "version" throws
 						// NullReferenceException here.
 						Product productInfo = new Product(productNode.Attributes["name"].Value, productNode.Attributes["version"].Value);
@@ -108,9 +111,9 @@ namespace sharpupdater
 							switch (productDetailsNode.Name)
 							{
 								case "update":
-									// Unknown or unlisted type values fall back to Url.
+									// Unknown, unlisted or missing type values fall back to Url.
 									Update.UpdateType updateType = Update.UpdateType.Url;
-									switch (productDetailsNode.Attributes["type"].Value)
+									switch (productDetailsNode.Attributes["type"]?.Value)
 									{
 										case "setup":
 											updateType = Update.UpdateType.Setup;
@@ -126,7 +129,7 @@ namespace sharpupdater
 									break;
 								case "info":
 									Info.InfoType infoType = Info.InfoType.Url;
-									switch (productDetailsNode.Attributes["type"].Value)
+									switch (productDetailsNode.Attributes["type"]?.Value)
 									{
 										case "file":
 											infoType = Info.InfoType.File;
@@ -243,10 +246,11 @@ namespace sharpupdater
 		private string GetDefaultBrowserPath()
 		{
 			string urlAssociation = @"htmlfile\shell\open\command";
-			RegistryKey browserKey = Registry.ClassesRoot.OpenSubKey(urlAssociation, false);
-
-			// Get browser path
-			return ((string)browserKey.GetValue(null, null)).Split('"')[1];
+			using (RegistryKey browserKey = Registry.ClassesRoot.OpenSubKey(urlAssociation, false))
+			{
+				// Get browser path
+				return ((string)browserKey.GetValue(null, null)).Split('"')[1];
+			}
 		}
 	}
 }

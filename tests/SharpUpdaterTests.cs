@@ -16,7 +16,7 @@ namespace sharpupdater.tests
 	/// </summary>
 	public class SharpUpdaterTests
 	{
-		private const string List = "<products>"
+		private const string List = "<products><!-- A comment -->"
 			+ "<product name=\"A\" version=\"1.10.0\"><update type=\"setup\">http://h/a.exe</update><info type=\"file\">a.txt</info></product>"
 			+ "<product name=\"B\" version=\"2.0\"><update type=\"package\">http://h/b.msi</update><info type=\"notes\">Fixes</info></product>"
 			+ "<product name=\"C\" version=\"10\"><update type=\"other\">http://h/c</update></product>"
