@@ -124,8 +124,7 @@ namespace sharpupdater
 									}
 									// A later "update" element replaces an earlier one for the
 									// same product.
-									Update updateInfo = new Update(updateType, productDetailsNode.InnerText);
-									productInfo.Update = updateInfo;
+									productInfo.Update = new Update(updateType, productDetailsNode.InnerText);
 									break;
 								case "info":
 									Info.InfoType infoType = Info.InfoType.Url;
@@ -138,8 +137,7 @@ namespace sharpupdater
 											infoType = Info.InfoType.Notes;
 											break;
 									}
-									Info info = new Info(infoType, productDetailsNode.InnerText);
-									productInfo.Info = info;
+									productInfo.Info = new Info(infoType, productDetailsNode.InnerText);
 									break;
 
 							}
