@@ -154,11 +154,11 @@ namespace sharpupdater
 		/// </summary>
 		public Product GetProductInfo(string productName)
 		{
-			List<Product> info = this.GetProductInfos();
-			if (info == null)
+			List<Product> productsInfo = this.GetProductInfos();
+			if (productsInfo == null)
 				return null;
 
-			foreach (Product productInfo in info)
+			foreach (Product productInfo in productsInfo)
 			{
 				if (productInfo.Name == productName)
 				{
