@@ -22,7 +22,7 @@ namespace sharpupdater
             set { this.version = value; }
         }
 
-	private Update update;
+        private Update update;
         public Update Update
         {
             get { return this.update; }

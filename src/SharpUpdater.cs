@@ -37,9 +37,6 @@ namespace sharpupdater
 			this.Url = url;
 		}
 
-
-
-
 		/// <summary>
 		/// Returns an empty string when the server answers with any status other than OK; only
 		/// WebException is converted.
@@ -139,7 +136,6 @@ namespace sharpupdater
 									}
 									productInfo.Info = new Info(infoType, productDetailsNode.InnerText);
 									break;
-
 							}
 						}
 					}
